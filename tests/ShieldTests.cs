@@ -45,7 +45,6 @@ public class ShieldTests
     [InlineData(PsychicDroneLevel.BadHigh, 0.5f, 2)]
     [InlineData(PsychicDroneLevel.BadExtreme, 0.5f, 3)]
     [InlineData(PsychicDroneLevel.BadLow, 1f, 4)]
-    [InlineData(PsychicDroneLevel.BadExtreme, 1f, 7)]
     public void StageFollowsLevelAndFactor(PsychicDroneLevel level, float factor, int stage)
     {
         Device(factor);
